@@ -1,0 +1,7 @@
+namespace CysaTor.UI
+{
+	/// <summary>
+	/// Parameterless action callback.
+	/// </summary>
+	public delegate void ActionInvoker ();
+}

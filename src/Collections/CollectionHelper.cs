@@ -16,7 +16,7 @@ namespace CysaTor.Collections
         /// <typeparam name="T">Specifies the type of elements.</typeparam>
         /// <param name="items">Specifies the items.</param>
         /// <returns><c>true</c> if <c>items</c> is null or empty; otherwise, <c>false</c>.</returns>
-        public static bool IsNullOrEmpty<T>(IEnumerable<T> items)
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> items)
         {
             if (items == null) return true;
             // Only the first step of the enumeration is needed, so a lazy or endless sequence
@@ -34,7 +34,7 @@ namespace CysaTor.Collections
         /// <typeparam name="T">Specifies the type of elements.</typeparam>
         /// <param name="items">Specifies the items.</param>
         /// <returns><c>true</c> if <c>items</c> is null or empty; otherwise, <c>false</c>.</returns>
-        public static bool IsNullOrEmpty<T>(ICollection<T> items)
+        public static bool IsNullOrEmpty<T>(this ICollection<T> items)
         {
             // This overload is chosen for collections and reads Count instead of enumerating.
             return (items == null) || (items.Count == 0);
@@ -50,7 +50,7 @@ namespace CysaTor.Collections
         /// <typeparam name="T">Specifies the type of elements.</typeparam>
         /// <param name="items">Specifies the enumerable object to target.</param>
         /// <returns>The first element in <c>items</c>.</returns>
-        public static T GetFirst<T>(IEnumerable<T> items)
+        public static T GetFirst<T>(this IEnumerable<T> items)
         {
             if (items == null) throw new ArgumentNullException("items");
 
@@ -113,7 +113,7 @@ namespace CysaTor.Collections
         /// <c>true</c> if an element matching the specified predicate exists in <c>items</c>;
         /// otherwise, <c>false</c>.
         /// </returns>
-        public static bool MatchesAny<T>(IEnumerable<T> items, Predicate<T> match)
+        public static bool MatchesAny<T>(this IEnumerable<T> items, Predicate<T> match)
         {
             if (items == null) throw new ArgumentNullException("items");
             if (match == null) throw new ArgumentNullException("match");
@@ -165,7 +165,7 @@ namespace CysaTor.Collections
         /// <param name="items">Specifies the enumerable object to target.</param>
         /// <param name="match">Specifies a predicate.</param>
         /// <returns>The first element that matches the conditions defined by <c>match</c>.</returns>
-        public static T Find<T>(IEnumerable<T> items, Predicate<T> match)
+        public static T Find<T>(this IEnumerable<T> items, Predicate<T> match)
         {
             // FindAll is lazy, so enumeration stops at the first match; no match returns the
             // default value.
@@ -192,7 +192,7 @@ namespace CysaTor.Collections
         /// <param name="items">Specifies the enumerable object to target.</param>
         /// <param name="match">Specifies a predicate.</param>
         /// <returns>All elements in <c>items</c> that match the conditions defined by <c>match</c>.</returns>
-        public static IEnumerable<T> FindAll<T>(IEnumerable<T> items, Predicate<T> match)
+        public static IEnumerable<T> FindAll<T>(this IEnumerable<T> items, Predicate<T> match)
         {
             // Because this is an iterator, these argument checks run only when enumeration starts,
             // not when the method is called.
@@ -277,7 +277,7 @@ namespace CysaTor.Collections
         /// <param name="items">Specifies the items to convert.</param>
         /// <param name="converter">Specifies a converter.</param>
         /// <returns>Converted items.</returns>
-        public static IEnumerable<TOutput> Convert<TSource, TOutput>(IEnumerable<TSource> items, Converter<TSource, TOutput> converter)
+        public static IEnumerable<TOutput> Convert<TSource, TOutput>(this IEnumerable<TSource> items, Converter<TSource, TOutput> converter)
         {
             // Both checks wait until enumeration starts, and the converter runs again on every
             // enumeration.
@@ -354,7 +354,7 @@ namespace CysaTor.Collections
         /// <typeparam name="T">Specifies the type of elements.</typeparam>
         /// <param name="target">Specifies the target collection to copy to.</param>
         /// <param name="source">Specifies the collection to copy elements from.</param>
-        public static void CopyTo<T>(ICollection<T> target, IEnumerable<T> source)
+        public static void CopyTo<T>(this ICollection<T> target, IEnumerable<T> source)
         {
             if (target == null) throw new ArgumentNullException("target");
             if (source == null) throw new ArgumentNullException("source");
@@ -368,7 +368,7 @@ namespace CysaTor.Collections
         /// <typeparam name="T">Specifies the type of elements.</typeparam>
         /// <param name="target">Specifies the target collection to replace.</param>
         /// <param name="source">Specifies the collection to replace <c>target</c> with.</param>
-        public static void Reset<T>(ICollection<T> target, IEnumerable<T> source)
+        public static void Reset<T>(this ICollection<T> target, IEnumerable<T> source)
         {
             if (target == null) throw new ArgumentNullException("target");
             if (source == null) throw new ArgumentNullException("source");

@@ -241,6 +241,67 @@ namespace CysaTor.Applications.Moem.Core
         }
 
         /// <summary>
+        /// Saves the document as leveled text.
+        /// </summary>
+        /// <param name="outputWriter">
+        /// The writer that receives the document.
+        /// </param>
+        /// <exception cref="ArgumentNullException">
+        /// <para>
+        /// The <paramref name="outputWriter"/> parameter is <see langword="null"/>.
+        /// </para>
+        /// </exception>
+        public void Save(TextWriter outputWriter)
+        {
+            if (outputWriter == null)
+            {
+                throw new ArgumentNullException("outputWriter");
+            }
+
+            var contentTable = new Dictionary<long, Content>();
+            foreach (Content content in Contents)
+            {
+                contentTable[content.Id] = content;
+            }
+
+            var entryTable = new Dictionary<long, Entry>();
+            foreach (Entry entry in Entries)
+            {
+                entryTable[entry.Id] = entry;
+            }
+
+            var nodeList = new List<INode>(Nodes);
+            nodeList.Sort(NodeHelper.CompareByLocation);
+
+            int lineIndex = 0;
+
+            foreach (EntryNode node in nodeList.FindAll(item => item is EntryNode))
+            {
+                // Blank lines fill the gaps, so each node keeps its line index.
+                for (; lineIndex < node.LineIndex; lineIndex++)
+                {
+                    outputWriter.WriteLine();
+                }
+
+                // A node shows its own content when it has one, and its entry's latest otherwise.
+                Content content;
+                Entry entry;
+                if (!contentTable.TryGetValue(node.ContentId, out content)
+                    && entryTable.TryGetValue(node.EntryId, out entry) && entry.ContentIds.Count > 0)
+                {
+                    contentTable.TryGetValue(entry.ContentIds[entry.ContentIds.Count - 1], out content);
+                }
+
+                for (int i = 0; i < node.IndentLevel; i++)
+                {
+                    outputWriter.Write(LevelMarker);
+                }
+                outputWriter.WriteLine(content != null ? content.Body : String.Empty);
+                lineIndex++;
+            }
+        }
+
+        /// <summary>
         /// Gets the number of levels for <paramref name="source" />.
         /// </summary>
         /// <param name="source">

@@ -428,20 +428,18 @@ namespace CysaTor.Applications.Moem.Core
 				Content content = (entryNode != null ? repository.FindSourceContent(entryNode) : null);
 				string text = (content != null ? content.Body : string.Empty);
 
+				// Insert enough blank lines to keep the body positioned in
+				// the same spot as it would be in the outline view.
+
+				for (int i = node.LineIndex - lineIndex; i > 1; i--)
+				{
+					output.AppendLine();
+				}
+
+				lineIndex = node.LineIndex;
+
 				if (!string.IsNullOrEmpty(text))
 				{
-					// Insert enough blank lines to keep the body positioned in
-					// the same spot as it would be in the outline view.
-
-					for (int i = node.LineIndex - lineIndex; i > 1; i--)
-					{
-						output.AppendLine();
-					}
-
-					// Nodes with an empty body do not advance lineIndex; they add one empty line
-					// each instead.
-					lineIndex = node.LineIndex;
-
 					// Output the body text with enough white space to
 					// preserve the indentation when viewed in the outline.
 

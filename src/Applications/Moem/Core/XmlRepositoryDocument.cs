@@ -380,7 +380,7 @@ namespace CysaTor.Applications.Moem.Core
 					XmlHelper.WriteRefId(writer, "content", entryNode.ContentId);
 					// The style is left out when it equals either default, and reading a missing
 					// style restores EntryNode.DefaultStyle.
-					if (entryNode.Style != EntryNodeStyle.Default && entryNode.Style != EntryNode.DefaultStyle)
+					if (entryNode.Style != EntryNodeStyle.Unknown && entryNode.Style != EntryNode.DefaultStyle)
 					{
 						XmlHelper.WriteString(writer, "style", Serializer.EncodeEnum(entryNode.Style));
 					}

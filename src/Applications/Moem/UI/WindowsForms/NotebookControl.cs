@@ -1081,7 +1081,7 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
             document.SetEntryNodeStyle(
                 currentPage,
                 selectedEntries,
-                isAllTitle ? EntryNodeStyle.Normal
+                isAllTitle ? EntryNodeStyle.Item
                                : EntryNodeStyle.Title
             );
         }

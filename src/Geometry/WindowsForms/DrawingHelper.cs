@@ -9,17 +9,17 @@ namespace CysaTor.Geometry.WindowsForms {
 	/// </summary>
 	public static class DrawingHelper {
 		// immutable type to mutable type
-		public static Vector2I Convert(System.Drawing.Point source)
+		public static Vector2I Convert(this System.Drawing.Point source)
 		{
 			return new Vector2I(source.X, source.Y);
 		}
-		public static Vector2I Convert(System.Drawing.Size source)
+		public static Vector2I Convert(this System.Drawing.Size source)
 		{
 			// Width maps to X and Height to Y, so a size and a point become the same vector kind.
 			return new Vector2I(source.Width, source.Height);
 		}
 		
-		public static Rectangle2I Convert(System.Drawing.Rectangle source)
+		public static Rectangle2I Convert(this System.Drawing.Rectangle source)
 		{
 			// Arguments are passed in the order X, Y, Width, Height.
 			return new Rectangle2I(source.X, source.Y, source.Width, source.Height);
@@ -37,7 +37,7 @@ namespace CysaTor.Geometry.WindowsForms {
 			return new System.Drawing.Size(source.X, source.Y);
 		}
 
-		public static System.Drawing.Rectangle Convert(Rectangle2I source)
+		public static System.Drawing.Rectangle Convert(this Rectangle2I source)
 		{
 			// X1 and Y1 give the location; SizeX and SizeY give the width and height.
 			return new System.Drawing.Rectangle(source.X1, source.Y1, source.SizeX, source.SizeY);

@@ -42,6 +42,7 @@ namespace CysaTor.UI.Windows
 	[Flags]
 	public enum MouseButtons
 	{
+		None = 0,
 		Primary = 1,
 		Secondary = 2,
 		Tertiary = 4,

@@ -768,7 +768,7 @@ namespace CysaTor.UI.Framework.Widgets
             int columnCount = Math.Max(1, this.ColumnHeaders.Count);
 
             // Determine whether the column header bar will be displayed.
-            bool showColumnHeaderBar = this.columnHeaderStyle != ListViewColumnHeaderStyle.Hidden && this.ColumnHeaders.Count > 0;
+            bool showColumnHeaderBar = this.columnHeaderStyle != ListViewColumnHeaderStyle.None && this.ColumnHeaders.Count > 0;
             int columnHeaderHeight = showColumnHeaderBar ? itemHeight : 0;
 
             // Determine dimensions for the column header area box.

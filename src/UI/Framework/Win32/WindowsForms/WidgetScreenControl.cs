@@ -124,7 +124,7 @@ namespace CysaTor.UI.Framework.Win32.WindowsForms {
             }
         }
 
-        protected override void OnKeyDown(KeyEventArgs e) {
+        protected override void OnKeyDown(System.Windows.Forms.KeyEventArgs e) {
             try {
                 this.Screen.PerformKeyDown(e.KeyCode.Convert());
             } finally {
@@ -132,7 +132,7 @@ namespace CysaTor.UI.Framework.Win32.WindowsForms {
             }
         }
 
-        protected override void OnKeyUp(KeyEventArgs e) {
+        protected override void OnKeyUp(System.Windows.Forms.KeyEventArgs e) {
             try {
                 this.Screen.PerformKeyUp(e.KeyCode.Convert());
             } finally {
@@ -140,7 +140,7 @@ namespace CysaTor.UI.Framework.Win32.WindowsForms {
             }
         }
 
-        protected override void OnKeyPress(KeyPressEventArgs e) {
+        protected override void OnKeyPress(System.Windows.Forms.KeyPressEventArgs e) {
             try {
                 this.Screen.PerformKeyPress(e.KeyChar);
             } finally {
@@ -157,7 +157,7 @@ namespace CysaTor.UI.Framework.Win32.WindowsForms {
             }
         }
 
-        protected override void OnMouseMove(MouseEventArgs e) {
+        protected override void OnMouseMove(System.Windows.Forms.MouseEventArgs e) {
             try {
                 this.Screen.PerformMouseMove(e.Location.Convert());
             } finally {
@@ -165,7 +165,7 @@ namespace CysaTor.UI.Framework.Win32.WindowsForms {
             }
         }
 
-        protected override void OnMouseDown(MouseEventArgs e) {
+        protected override void OnMouseDown(System.Windows.Forms.MouseEventArgs e) {
             try {
                 this.Screen.PerformMouseDown(e.Location.Convert(), e.Button.Convert());
             } finally {
@@ -173,7 +173,7 @@ namespace CysaTor.UI.Framework.Win32.WindowsForms {
             }
         }
 
-        protected override void OnMouseUp(MouseEventArgs e) {
+        protected override void OnMouseUp(System.Windows.Forms.MouseEventArgs e) {
             try {
                 this.Screen.PerformMouseUp(e.Location.Convert(), e.Button.Convert());
             } finally {
@@ -181,7 +181,7 @@ namespace CysaTor.UI.Framework.Win32.WindowsForms {
             }
         }
 
-        protected override void OnMouseWheel(MouseEventArgs e) {
+        protected override void OnMouseWheel(System.Windows.Forms.MouseEventArgs e) {
             try {
                 // Integer division: a partial delta below one notch gives zero, and one standard
                 // notch gives MouseWheelScrollLines.

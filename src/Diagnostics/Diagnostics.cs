@@ -1,0 +1,4 @@
+// UI/Text/TextChunk.cs imports this namespace; it holds no type yet.
+namespace CysaTor.Diagnostics
+{
+}

@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using CysaTor.Geometry;
 using CysaTor.Media;
 using CysaTor.Media.Imaging;
+using CysaTor.Media.Imaging.WindowsForms;
 using CysaTor.Win32.Gdi;
 using Xunit;
 
@@ -68,6 +69,20 @@ namespace CysaTor.Tests {
 
 			Assert.Equal(Rgba32Color.FromRgb(127, 127, 127), this.Pixel(0, 0));
 			Assert.Equal(Rgba32Colors.Black, this.Pixel(1, 0));
+		}
+
+		[Fact]
+		public void ConvertedBitmapIsDrawnByItsStraightAlpha() {
+			using (var source = new System.Drawing.Bitmap(2, 1)) {
+				source.SetPixel(0, 0, System.Drawing.Color.FromArgb(128, 0, 0, 0));
+				source.SetPixel(1, 0, System.Drawing.Color.FromArgb(0, 255, 0, 0));
+				using (var image = RasterImageHelper.Convert(source)) {
+					this.canvas.DrawImage(new Vector2I(3, 3), image, new Rectangle2I(0, 0, 2, 1));
+				}
+			}
+
+			Assert.Equal(Rgba32Color.FromRgb(127, 127, 127), this.Pixel(3, 3));
+			Assert.Equal(Rgba32Colors.White, this.Pixel(4, 3));
 		}
 
 		[Fact]

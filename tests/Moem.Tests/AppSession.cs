@@ -54,6 +54,25 @@ namespace CysaTor.Tests {
 		}
 
 		/// <summary>
+		/// Acts on the next form of type T once it is shown, even while it runs modal; the action
+		/// closes it (a click on OK or Cancel, or DialogResult set).
+		/// </summary>
+		public static void WhenShown<T>(Action<T> act) where T : Form {
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += (sender, e) => {
+				foreach (Form form in Application.OpenForms) {
+					var found = form as T;
+					if (found != null && found.Visible) {
+						timer.Dispose();
+						act(found);
+						return;
+					}
+				}
+			};
+			timer.Start();
+		}
+
+		/// <summary>
 		/// Closes the main window and saves, as the exit path of Program.Run does.
 		/// </summary>
 		public void Close() {

@@ -457,6 +457,9 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms {
                     DisposableHelper.Null(ref progressForm);
                     DisposableHelper.Null(ref repositoryUpdaterExitEvent);
                     DisposableHelper.Dispose(activationHotkey);
+                    // Mono's NotifyIcon(IContainer) does not join the container; left to its
+                    // finalizer, a shown tray icon crashes or hangs the exit.
+                    DisposableHelper.Dispose(mainNotifyIcon);
                     DisposableHelper.Dispose(components);
                 }
             }

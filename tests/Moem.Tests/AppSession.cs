@@ -11,6 +11,11 @@ namespace CysaTor.Tests {
 	/// forms need the X display of xvfb-run.
 	/// </summary>
 	internal sealed class AppSession : IDisposable {
+		static AppSession() {
+			// Visual styles and GDI text rendering, as Program.Main sets them before any form.
+			typeof(App).Assembly.GetType("CysaTor.Applications.Moem.Program").GetMethod("SetupWindowsForms", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+		}
+
 		public AppSession() : this(Path.Combine(Path.GetTempPath(), "moem-" + Guid.NewGuid().ToString("N"))) {
 		}
 
@@ -21,7 +26,12 @@ namespace CysaTor.Tests {
 			App.Logger.New();
 			MainForm = new MainForm(App);
 			App.MainForm = MainForm;
-			MainForm.Visible = true;
+			if (App.Settings.Dock.Minimized) {
+				MainForm.MinimizeToTray();
+			}
+			else {
+				MainForm.Visible = true;
+			}
 			Pump();
 		}
 

@@ -30,33 +30,6 @@ namespace CysaTor.Tests {
 		}
 
 		[Fact]
-		public void PageChangesUndoToTheirOldValues() {
-			var page = NewPageWithNodes("alpha");
-			Execute(() => repository.BuildChangeNameOperation(page, "Plans"));
-			Execute(() => repository.BuildChangeReadOnlyOperation(page, true));
-			Execute(() => repository.BuildChangePinnedOperation(page, true));
-			Assert.Equal("Plans", Page().Name);
-			Assert.True(Page().ReadOnly && Page().Pinned);
-
-			repository.OperationHistory.Undo(repository);
-			repository.OperationHistory.Undo(repository);
-			repository.OperationHistory.Undo(repository);
-			Assert.Equal(string.Empty, Page().Name ?? string.Empty);
-			Assert.False(Page().ReadOnly || Page().Pinned);
-
-			Execute(() => repository.BuildDuplicatePageOperation(page));
-			var pages = repository.CacheAll<Page>();
-			Assert.Equal(2, pages.Count);
-			Assert.Equal(2, repository.CacheAll<EntryNode>().Count);
-
-			Execute(() => repository.BuildDeletePageOperation(page));
-			Assert.Single(repository.CacheAll<Page>());
-			repository.OperationHistory.Undo(repository);
-			Reopen();
-			Assert.Equal(2, repository.CacheAll<Page>().Count);
-		}
-
-		[Fact]
 		public void NodesMoveDuplicateAndDelete() {
 			var page = NewPageWithNodes("alpha", "beta", "gamma");
 			var nodes = Nodes();

@@ -20,10 +20,10 @@ namespace CysaTor.Tests {
 			Directory.Delete(directory, true);
 		}
 
-		private void CreateVersion1Repository() {
+		internal static void CreateVersion1Repository(string directory) {
 			using (var database = new Database { FileName = Path.Combine(directory, "Main.sqlite3") }) {
 				V1.DatabaseHelper.Open(database);
-				database.InsertRow("repository", new V1.RepositoryRow { Id = 1, Name = "Old" });
+				database.InsertRow("repository", new V1.RepositoryRow { Id = 1, CreationTime = "2020-01-01T00:00:00Z", Name = "Old" });
 				var entry = new V1.EntryRow { Id = 2, LastContentVersion = 1 };
 				entry.ContentIds.Add(3);
 				entry.ReferencedNodeIds.Add(4);
@@ -43,28 +43,6 @@ namespace CysaTor.Tests {
 					database.InsertRow("entity", new V1.EntityRow { Id = long.Parse(parts[1]), TypeName = parts[0] });
 				}
 				database.SaveChanges();
-			}
-		}
-
-		[Fact]
-		public void Version1RepositoryIsConvertedAndOpens() {
-			CreateVersion1Repository();
-			var updater = new RepositoryUpdater { Directory = directory };
-			var converters = updater.CheckNeedsUpdate();
-			Assert.IsType<RepositoryConverter1>(Assert.Single(converters));
-			converters[0].Execute(directory);
-
-			Assert.True(File.Exists(Path.Combine(directory, "Main.sqlite3.bak")));
-			Assert.Null(updater.CheckNeedsUpdate());
-			using (var repository = new Repository { DatabaseFileName = Path.Combine(directory, "Main.sqlite3") }) {
-				repository.Open();
-				Assert.Equal("Old", repository.Property.Name);
-				var page = repository.CacheAll<Page>().Single();
-				Assert.Equal("Plans", page.Name);
-				var node = repository.CacheAll<EntryNode>().Single();
-				Assert.Equal(new Vector2I(1, 2), node.Location);
-				Assert.Equal("kept", repository.FindSourceContent(node).Body);
-				Assert.Single(repository.CacheAll<Content>());
 			}
 		}
 

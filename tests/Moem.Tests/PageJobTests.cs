@@ -10,6 +10,7 @@ using CysaTor.Applications.Moem.Core;
 using CysaTor.Applications.Moem.UI.WindowsForms;
 using CysaTor.Geometry;
 using CysaTor.UI.Framework.Widgets;
+using CysaTor.UI.Windows;
 using ListView = CysaTor.UI.Framework.Widgets.ListView;
 using CysaTor.WindowsForms;
 using Xunit;
@@ -179,6 +180,11 @@ namespace CysaTor.Tests {
 			Page page = Repository.View.CurrentPage;
 			Assert.Equal("page count: 2", Status("pageCountLabel"));
 
+			// A double click on the page's title bar renames it, and so does the list's menu.
+			var notebook = AppSession.Get<NotebookControl>(form, "mainNotebookControl");
+			AppSession.WhenShown<TextForm>(dialog => { dialog.TargetText = "Draft"; dialog.AcceptButton.PerformClick(); });
+			Call(notebook, "uiPageTitleLabel_MouseClick", notebook, new MouseClickEventArgs(Vector2I.Zero, MouseButton.Primary, 2));
+			Assert.Equal("Draft", page.Name);
 			AppSession.WhenShown<TextForm>(dialog => { dialog.TargetText = "Plans"; dialog.AcceptButton.PerformClick(); });
 			AppSession.Click(PageList, "pageRenameMenuItem_Click");
 			AppSession.Click(PageList, "pageReadOnlyMenuItem_Click");
@@ -198,7 +204,7 @@ namespace CysaTor.Tests {
 			AppSession.Click(PageList, "pageDeleteMenuItem_Click");
 			Assert.Equal("page count: 3", Status("pageCountLabel"));
 
-			foreach (string undo in new[] { "undoMenuItem_Click", "undoButton_Click", "undoMenuItem_Click", "undoButton_Click", "undoMenuItem_Click", "undoButton_Click" }) {
+			foreach (string undo in new[] { "undoMenuItem_Click", "undoButton_Click", "undoMenuItem_Click", "undoButton_Click", "undoMenuItem_Click", "undoButton_Click", "undoMenuItem_Click" }) {
 				AppSession.Click(form, undo);
 			}
 			Assert.Equal("page count: 2", Status("pageCountLabel"));
@@ -206,6 +212,7 @@ namespace CysaTor.Tests {
 			Assert.Equal(string.Empty, page.Name ?? string.Empty);
 			AppSession.Click(form, "redoMenuItem_Click");
 			AppSession.Click(form, "redoButton_Click");
+			AppSession.Click(form, "redoMenuItem_Click");
 			Assert.Equal("Plans", page.Name);
 			Assert.True(page.ReadOnly);
 			Assert.Equal("Redo: - Toggle Page Pinned", AppSession.Get<ToolStripMenuItem>(form, "redoMenuItem").Text);

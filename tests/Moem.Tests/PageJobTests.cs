@@ -73,16 +73,6 @@ namespace CysaTor.Tests {
 			AppSession.Click(session.MainForm, "importTextMenuItem_Click");
 		}
 
-		/// <summary>
-		/// Accepts the next folder dialog on the given folder, which the dialog starts at as the last
-		/// backup folder.
-		/// </summary>
-		private void ChooseBackupFolder(string folder) {
-			session.App.Settings.LastBackupDirectory = folder;
-			session.App.Save();
-			WhenShown("DialogForm", form => form.AcceptButton.PerformClick());
-		}
-
 		[Fact]
 		public void AnIniBesideTheProgramNamesTheDataDirectory() {
 			using (var app = new App()) {
@@ -329,10 +319,12 @@ namespace CysaTor.Tests {
 		public void BackupCopiesTheRepositoryIntoADatedFolder() {
 			string backups = Path.Combine(session.DataDirectory, "backups");
 			Directory.CreateDirectory(backups);
-			ChooseBackupFolder(backups);
-			AppSession.Click(session.MainForm, "backupMenuItem_Click");
-			ChooseBackupFolder(backups);
-			AppSession.Click(session.MainForm, "backupMenuItem_Click");
+			// The folder dialog starts at the last backup folder; OK takes it.
+			session.App.Settings.LastBackupDirectory = backups;
+			for (int i = 0; i < 2; i++) {
+				WhenShown("DialogForm", form => form.AcceptButton.PerformClick());
+				AppSession.Click(session.MainForm, "backupMenuItem_Click");
+			}
 			string day = DateTime.Now.ToString("yyyyMMdd");
 			Assert.Equal(new[] { day, day + "_2" }, Directory.GetDirectories(backups).Select(Path.GetFileName).OrderBy(name => name));
 			Assert.True(File.Exists(Path.Combine(backups, day, "Main.sqlite3")));

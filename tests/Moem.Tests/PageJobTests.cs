@@ -287,6 +287,8 @@ namespace CysaTor.Tests {
 			Assert.Equal("node count: 2", Status("nodeCountLabel"));
 			Assert.Equal("entry count: 2", Status("entryCountLabel"));
 			Assert.Equal("Import Text", Repository.OperationHistory.NextVisibleUndoOperation.Name);
+			AppSession.Click(session.MainForm, "undoButton_Click");
+			Assert.Equal("page count: 1", Status("pageCountLabel"));
 		}
 
 		[Fact]
@@ -307,6 +309,10 @@ namespace CysaTor.Tests {
 			var nodes = imported.NodeIds.Select(id => Repository.FindEntity<EntryNode>(id)).OrderBy(node => node.LineIndex).ToArray();
 			Assert.Equal(new[] { "alpha", "beta" }, nodes.Select(node => Repository.FindSourceContent(node).Body));
 			Assert.Equal(new[] { new Vector2I(0, 0), new Vector2I(1, 2) }, nodes.Select(node => node.Location));
+			AppSession.Click(session.MainForm, "undoMenuItem_Click");
+			Assert.Equal("page count: 2", Status("pageCountLabel"));
+			AppSession.Click(session.MainForm, "redoButton_Click");
+			Assert.Equal("page count: 4", Status("pageCountLabel"));
 
 			string text = null;
 			WhenShown("MessageBoxForm", box => { text = AppSession.Get<string>(box, "msgbox_text"); box.AcceptButton.PerformClick(); });

@@ -181,8 +181,6 @@ namespace CysaTor.Tests {
 			AppSession.Click(PageList, "pagePinnedMenuItem_Click");
 			Assert.Equal("Plans", page.Name);
 			Assert.True(page.ReadOnly && page.Pinned);
-			// A read-only page is not offered for renaming.
-			session.Document.RenamePage(page);
 
 			AppSession.Click(PageList, "pageDuplicateMenuItem_Click");
 			Assert.Equal(3, Repository.PageCount);

@@ -19,12 +19,11 @@ namespace CysaTor.UI.Windows.WindowsForms
 		}
 		
 		/// <summary>
-		/// Only the first button of a combination is converted.
+		/// Only one button of a combination is converted. Mono adds the buttons still held to a
+		/// button's event, and the one held is most often the primary of a drag, so it comes last.
 		/// </summary>
 		public static MouseButton Convert (this System.Windows.Forms.MouseButtons buttons)
 		{
-			if ((buttons & System.Windows.Forms.MouseButtons.Left) != 0)
-				return MouseButton.Primary;
 			if ((buttons & System.Windows.Forms.MouseButtons.Right) != 0)
 				return MouseButton.Secondary;
 			if ((buttons & System.Windows.Forms.MouseButtons.Middle) != 0)
@@ -33,6 +32,8 @@ namespace CysaTor.UI.Windows.WindowsForms
 				return MouseButton.X1;
 			if ((buttons & System.Windows.Forms.MouseButtons.XButton2) != 0)
 				return MouseButton.X2;
+			if ((buttons & System.Windows.Forms.MouseButtons.Left) != 0)
+				return MouseButton.Primary;
 			return MouseButton.Unknown;
 		}
 	}

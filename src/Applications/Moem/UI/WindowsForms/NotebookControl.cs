@@ -902,8 +902,9 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
                     ResumeLayout();
                 }
 
-                // Clears focus from the hidden text box.
-                ActiveControl = null;
+                // Moves focus from the hidden text box back to the notebook. Mono ignores a null
+                // ActiveControl and leaves focus, and the keys, on the hidden box.
+                ActiveControl = widgetScreen;
             }
         }
 
@@ -1382,7 +1383,7 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
             // Visible, and here no save takes place.
             uiNotebook.CancelNodeEdit();
             outerPanel.Visible = false;
-            ActiveControl = null;
+            ActiveControl = widgetScreen;
         }
 
         #endregion

@@ -102,6 +102,12 @@ namespace CysaTor.UI.Framework.Win32.WindowsForms {
             return base.ProcessDialogKey(keyData);
         }
 
+        // Every char is the screen's own: mono would otherwise offer a plain letter to the menu
+        // strip as a mnemonic, so E or H in the notebook opened the Edit or Help menu.
+        protected override bool IsInputChar(char charCode) {
+            return true;
+        }
+
         protected override void OnGotFocus(EventArgs e) {
             try {
                 var rootWidget=this.Screen.RootWidget;

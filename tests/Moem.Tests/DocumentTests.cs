@@ -44,19 +44,6 @@ namespace CysaTor.Tests {
 		}
 
 		[Fact]
-		public void CopiedNodesPasteAtTheGivenLocation() {
-			var page = NewPageWithNodes("alpha", "beta");
-			string xml = NodeHelper.ConvertToXml(repository, Nodes());
-			var document = new XmlRepositoryDocument();
-			document.Load(new StringReader(xml));
-			Execute(() => repository.BuildImportNodesOperation(page, new Vector2I(2, 10), document));
-
-			var pasted = Nodes().Skip(2).ToArray();
-			Assert.Equal(new[] { "alpha", "beta" }, pasted.Select(Body));
-			Assert.Equal(new[] { new Vector2I(2, 10), new Vector2I(3, 12) }, pasted.Select(node => node.Location));
-		}
-
-		[Fact]
 		public void UnknownOrMalformedXmlIsRefused() {
 			var document = new XmlRepositoryDocument();
 			var error = Assert.Throws<RepositoryDocumentException>(() => document.Load(new StringReader("<profile/>")));

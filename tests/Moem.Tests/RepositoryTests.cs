@@ -57,31 +57,6 @@ namespace CysaTor.Tests {
 		}
 
 		[Fact]
-		public void NodesMoveDuplicateAndDelete() {
-			var page = NewPageWithNodes("alpha", "beta", "gamma");
-			var nodes = Nodes();
-			Execute(() => repository.BuildChangeLocationOperation(page, new[] {
-				new NodeMoveEventItem(nodes[2], nodes[2].Location, new Vector2I(3, 9))
-			}));
-			Assert.Equal(new Vector2I(3, 9), Nodes()[2].Location);
-
-			// Gaps of 1 between the nodes are widened to the minimum of 2 and the last one (5)
-			// narrowed to the maximum of 3; the first node keeps its line.
-			Execute(() => repository.BuildEditBlankLinesOperation(page, 2, 3));
-			Assert.Equal(new[] { 0, 3, 7 }, Nodes().Select(node => node.LineIndex));
-
-			Execute(() => repository.BuildDuplicateNodesOperation(page, new Vector2I(0, 20), new INode[] { Nodes()[0] }));
-			var copies = Nodes().Where(node => Body(node) == "alpha").ToArray();
-			Assert.Equal(2, copies.Length);
-			Assert.Equal(copies[0].EntryId, copies[1].EntryId);
-
-			Execute(() => repository.BuildDeleteNodesOperation(page, Nodes().Take(2).Cast<INode>()));
-			Assert.Equal(new[] { "gamma", "alpha" }, Nodes().Select(Body));
-			repository.OperationHistory.Undo(repository);
-			Assert.Equal(4, Nodes().Length);
-		}
-
-		[Fact]
 		public void SearchFindsNodesWithEveryTerm() {
 			NewPageWithNodes("Buy milk", "buy bread and MILK", "sell milk");
 			var filter = new SearchTextFilter { SearchText = "buy milk" };

@@ -2487,10 +2487,11 @@ namespace CysaTor.Applications.Moem.UI.Widgets
             {
                 physicalLineCount += viewPhysicalLineCount;
             }
-            int oldSize = VScrollBar.ScrollSize;
+            int oldPosition = VScrollBar.ScrollPosition;
             VScrollBar.ScrollSize = physicalLineCount * nodeBodyTextLineSettings.LineHeight;
-            // The scroll position is adjusted by the change in scroll size.
-            VScrollBar.ScrollPosition -= VScrollBar.ScrollSize - oldSize;
+            // The bar moves a non-zero position by the change in size; the top line stays. Taking
+            // the change back instead scrolled a view at the top down past shrunken content.
+            VScrollBar.ScrollPosition = oldPosition;
         }
 
         private void EnsureNodeGhosts()

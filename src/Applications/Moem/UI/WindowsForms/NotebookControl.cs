@@ -663,8 +663,9 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
                                                           : null;
 
             // The node menu is attached only while the mouse is over the notebook. The menu is
-            // refreshed only when the attachment changes, not on every hover.
-            if ( selectContextMenuStrip != widgetScreen.ContextMenuStrip )
+            // refreshed only when the attachment changes, not on every hover. Mono reports the
+            // pointer leaving as the menu opens over it, which must not undo the Opening state.
+            if ( selectContextMenuStrip != widgetScreen.ContextMenuStrip && !nodeContextMenuStrip.Visible )
             {
                 widgetScreen.ContextMenuStrip = selectContextMenuStrip;
                 uiNodeContextMenuUpdater.Execute();

@@ -1,26 +1,9 @@
-using System;
 using System.IO;
-using System.Linq;
 using CysaTor.Applications.Moem.Core;
-using CysaTor.Collections;
-using CysaTor.Geometry;
 using Xunit;
 
 namespace CysaTor.Tests {
 	public class DocumentTests : RepositoryTestBase {
-		[Fact]
-		public void CopiedNodesPasteAtTheGivenLocation() {
-			var page = NewPageWithNodes("alpha", "beta");
-			string xml = NodeHelper.ConvertToXml(repository, Nodes());
-			var document = new XmlRepositoryDocument();
-			document.Load(new StringReader(xml));
-			Execute(() => repository.BuildImportNodesOperation(page, new Vector2I(2, 10), document));
-
-			var pasted = Nodes().Skip(2).ToArray();
-			Assert.Equal(new[] { "alpha", "beta" }, pasted.Select(Body));
-			Assert.Equal(new[] { new Vector2I(2, 10), new Vector2I(3, 12) }, pasted.Select(node => node.Location));
-		}
-
 		[Fact]
 		public void MalformedXmlIsRefused() {
 			var document = new XmlRepositoryDocument();

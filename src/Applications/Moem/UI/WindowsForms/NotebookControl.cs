@@ -663,8 +663,9 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
                                                           : null;
 
             // The node menu is attached only while the mouse is over the notebook. The menu is
-            // refreshed only when the attachment changes, not on every hover.
-            if ( selectContextMenuStrip != widgetScreen.ContextMenuStrip )
+            // refreshed only when the attachment changes, not on every hover. Mono reports the
+            // pointer leaving as the menu opens over it, which must not undo the Opening state.
+            if ( selectContextMenuStrip != widgetScreen.ContextMenuStrip && !nodeContextMenuStrip.Visible )
             {
                 widgetScreen.ContextMenuStrip = selectContextMenuStrip;
                 uiNodeContextMenuUpdater.Execute();
@@ -902,8 +903,9 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
                     ResumeLayout();
                 }
 
-                // Clears focus from the hidden text box.
-                ActiveControl = null;
+                // Moves focus from the hidden text box back to the notebook. Mono ignores a null
+                // ActiveControl and leaves focus, and the keys, on the hidden box.
+                ActiveControl = widgetScreen;
             }
         }
 
@@ -1382,7 +1384,7 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
             // Visible, and here no save takes place.
             uiNotebook.CancelNodeEdit();
             outerPanel.Visible = false;
-            ActiveControl = null;
+            ActiveControl = widgetScreen;
         }
 
         #endregion

@@ -108,6 +108,8 @@ namespace Sgry.Azuki.Windows
                     document.OnContentChanged();
                 }
                 textBox.Text = value;
+                // The caret starts at the end of the new text, with nothing selected.
+                textBox.Select(textBox.TextLength, 0);
             }
         }
 

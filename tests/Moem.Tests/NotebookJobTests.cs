@@ -239,6 +239,10 @@ namespace CysaTor.Tests {
 
 				session.Key(KeyCode.E);
 				Assert.Equal("one", session.TextBox.Text);
+				// The caret waits after the text, so typing adds to it.
+				int begin, end;
+				((Sgry.Azuki.IUserInterface) session.TextBox).GetSelection(out begin, out end);
+				Assert.Equal(new[] { 3, 3 }, new[] { begin, end });
 				session.TextBox.Text = "";
 				Assert.False(accept.Enabled);
 				session.TextBox.Text = "one";

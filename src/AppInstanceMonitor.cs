@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using CysaTor.Text;
@@ -14,6 +15,12 @@ namespace CysaTor {
         /// as long as the single-instance guard should apply.
         /// </summary>
         private Mutex mutex;
+
+        /// <summary>
+        /// Off Windows, a named mutex is not shared between processes, so a lock on this file,
+        /// held open until Dispose, guards against the other processes.
+        /// </summary>
+        private FileStream lockFile;
         
         /// <summary>
         /// Initializes a new instance of the 
@@ -87,6 +94,9 @@ namespace CysaTor {
             if (disposing && mutex != null) {
                 mutex.Close();
             }
+            if (disposing && lockFile != null) {
+                lockFile.Close();
+            }
         }
 
         /// <summary>
@@ -158,7 +168,29 @@ namespace CysaTor {
             
             // Acquire exclusive rights with a zero timeout. No need to release
             // the mutex; it is released when the process is terminated.
-            return mutex.WaitOne(0, false); 
+            return mutex.WaitOne(0, false) && LockFile(name); 
+        }
+
+        /// <summary>
+        /// Locks a file named after the mutex in the temporary folder. The lock does not conflict
+        /// within one process, which the mutex still guards.
+        /// </summary>
+        /// <param name="name">The mutex name.</param>
+        /// <returns>
+        /// A value indicating whether this process holds the lock.
+        /// </returns>
+        private bool LockFile(string name) {
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT) {
+                return true;
+            }
+            lockFile = new FileStream(Path.Combine(Path.GetTempPath(), name + ".lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            try {
+                lockFile.Lock(0, 1);
+                return true;
+            }
+            catch (IOException) {
+                return false;
+            }
         }
     }
 }

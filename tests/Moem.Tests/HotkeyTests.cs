@@ -12,13 +12,5 @@ namespace CysaTor.Tests {
 		public void AHotkeyNeedsCtrlOrAltAndAKeyThatIsNoModifier(Keys modifierKeys, Keys key, bool valid) {
 			Assert.Equal(valid, Hotkey.IsValidHotkey(modifierKeys, key));
 		}
-
-		[Fact]
-		public void RegisterLeavesTheHotkeyUnregisteredWithoutRegisterHotKey() {
-			using (var hotkey = new Hotkey()) {
-				hotkey.Register(Keys.Control | Keys.Alt, Keys.F12);
-				hotkey.Unregister();
-			}
-		}
 	}
 }

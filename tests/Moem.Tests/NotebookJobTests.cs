@@ -424,7 +424,10 @@ namespace CysaTor.Tests {
 				var a = session.Add(1, 0, "Plans");
 				session.Add(1, 1, "detail");
 				var title = AppSession.Get<CysaTor.UI.Framework.Widgets.Label>(session.Control, "uiPageTitleLabel");
-				session.Notebook.CurrentNodeId = a.Id;
+				// The menu follows a node clicked after empty space, before the main form hears of it.
+				session.Click(session.Cell(6, 6));
+				session.Click(session.At(a));
+				Assert.True(AppSession.Get<ToolStripMenuItem>(session.Control, "nodeTitleMenuItem").Enabled);
 				session.Menu("nodeTitleMenuItem_Click");
 				Assert.True(session.Node("Plans").IsTitle);
 				Assert.Equal("Plans", title.Text);

@@ -113,39 +113,47 @@ namespace CysaTor.Tests {
 		}
 
 		/// <summary>
-		/// Mono registers no system-wide hotkey (see the README), so the press is raised by hand.
+		/// The keys are pressed on the X display with xdotool, which the hotkey's grab takes.
 		/// </summary>
 		[Fact]
 		public void HotkeyPressBringsTheWindowBackFromTheTray() {
 			using (var session = new AppSession()) {
-				AppSession.Click(session.MainForm, "minimizeToTrayMenuItem_Click");
-				AppSession.Click(session.MainForm, "activationHotkey_HotkeyPress");
-				Assert.True(session.MainForm.Visible);
-				Assert.False(session.App.Settings.Dock.Minimized);
+				session.App.Settings.Dock.ActivationHotkey.Enabled = true;
+				session.App.Settings.Dock.ActivationHotkey.ModifierKeys = Keys.Control | Keys.Alt;
+				session.App.Settings.Dock.ActivationHotkey.Key = Keys.M;
 				session.Close();
+				using (var again = new AppSession(session.DataDirectory)) {
+					AppSession.Click(again.MainForm, "minimizeToTrayMenuItem_Click");
+					Process.Start("xdotool", "key ctrl+alt+m").WaitForExit();
+					for (int i = 0; i < 250 && !again.MainForm.Visible; i++) {
+						Thread.Sleep(20);
+						AppSession.Pump();
+					}
+					Assert.True(again.MainForm.Visible);
+					Assert.False(again.App.Settings.Dock.Minimized);
+				}
 				Directory.Delete(session.DataDirectory, true);
 			}
 		}
 
 		/// <summary>
-		/// Mono shares a named mutex only within one process (see the README), so the guard's rule
-		/// is seen there, from a second thread, as the owner may take its mutex again.
+		/// A second copy of the program, started while the guard of its name is held here, leaves
+		/// before it opens its data directory.
 		/// </summary>
 		[Fact]
-		public void OnlyTheFirstInstanceMonitorOfANameIsFirst() {
-			string name = "moem-" + Guid.NewGuid().ToString("N");
-			using (var first = new AppInstanceMonitor(name)) {
-				bool secondIsFirst = true;
-				var thread = new Thread(() => {
-					using (var second = new AppInstanceMonitor(name)) {
-						secondIsFirst = second.IsFirstInstance;
-					}
-				});
-				thread.Start();
-				thread.Join();
+		public void ASecondInstanceEndsAtOnce() {
+			string dataDirectory = Path.Combine(Path.GetTempPath(), "moem-" + Guid.NewGuid().ToString("N"));
+			using (var first = new AppInstanceMonitor("Moem")) {
 				Assert.True(first.IsFirstInstance);
-				Assert.False(secondIsFirst);
+				using (var second = Process.Start("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Moem.exe") + "\" -profile \"" + dataDirectory + "\"")) {
+					bool ended = second.WaitForExit(20000);
+					if (!ended) {
+						second.Kill();
+					}
+					Assert.True(ended);
+				}
 			}
+			Assert.False(Directory.Exists(dataDirectory));
 		}
 
 		[Fact]

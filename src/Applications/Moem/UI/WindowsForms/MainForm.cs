@@ -340,7 +340,7 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms {
                 // Closing the form saves its bounds and marks it hidden, so it stays closed the
                 // next time the application starts.
                 messageForm.FormClosing += (sender, e) => {
-                    App.Settings.MessageForm.ReadFromForm(messageForm);
+                    App.Settings.MessageForm.ReadFromForm((Form)sender);
                     App.Settings.MessageForm.Visible = false;
                     viewMessageLogMenuItem.Checked = false;
                 };

@@ -427,7 +427,7 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
             // True only when there is a current node and every source entry of the selection can
             // be written. Title, cut and body editing depend on it.
             bool hasSelectedContent           = ( repository != null )
-                                             && ( repository.View.CurrentNode != null )
+                                             && ( uiNotebook.CurrentNodeId != 0 )
                                              && ( CollectionHelper.MatchesAll(
                                                           selectedEntries,
                                                           entry => !entry.ReadOnly

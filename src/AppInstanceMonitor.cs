@@ -168,7 +168,7 @@ namespace CysaTor {
             
             // Acquire exclusive rights with a zero timeout. No need to release
             // the mutex; it is released when the process is terminated.
-            return mutex.WaitOne(0, false) && LockFile(name); 
+            return mutex.WaitOne(0, false) && OpenLockFile(name); 
         }
 
         /// <summary>
@@ -179,7 +179,7 @@ namespace CysaTor {
         /// <returns>
         /// A value indicating whether this process holds the lock.
         /// </returns>
-        private bool LockFile(string name) {
+        private bool OpenLockFile(string name) {
             if (Environment.OSVersion.Platform == PlatformID.Win32NT) {
                 return true;
             }

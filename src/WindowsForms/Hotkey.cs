@@ -178,7 +178,7 @@ namespace CysaTor.WindowsForms
 			public XKeyGrab(Hotkey owner, uint modifiers, IntPtr keysym)
 			{
 				this.owner = owner;
-				this.context = SynchronizationContext.Current ?? new SynchronizationContext();
+				this.context = SynchronizationContext.Current;
 				this.modifiers = modifiers;
 				this.keysym = keysym;
 				thread = new Thread(Run) { IsBackground = true, Name = "Hotkey" };
@@ -210,16 +210,17 @@ namespace CysaTor.WindowsForms
 				{
 					return;
 				}
-				IntPtr root = XDefaultRootWindow(display);
-				byte keycode = XKeysymToKeycode(display, keysym);
-				uint[] lockStates = { 0, LockMask, Mod2Mask, LockMask | Mod2Mask };
-				IntPtr xevent = Marshal.AllocHGlobal(24 * IntPtr.Size);
 				try
 				{
+					IntPtr root = XDefaultRootWindow(display);
+					byte keycode = XKeysymToKeycode(display, keysym);
 					if (keycode == 0)
 					{
 						return;
 					}
+					uint[] lockStates = { 0, LockMask, Mod2Mask, LockMask | Mod2Mask };
+					// An XEvent is 24 longs, and its type the int at the start.
+					long[] xevent = new long[24];
 					foreach (uint lockState in lockStates)
 					{
 						XGrabKey(display, keycode, modifiers | lockState, root, false, GrabModeAsync, GrabModeAsync);
@@ -229,7 +230,7 @@ namespace CysaTor.WindowsForms
 						while (XPending(display) > 0)
 						{
 							XNextEvent(display, xevent);
-							if (Marshal.ReadInt32(xevent) == KeyPress)
+							if ((int)xevent[0] == KeyPress)
 							{
 								context.Post(state => owner.OnHotkeyPress(EventArgs.Empty), null);
 							}
@@ -243,7 +244,6 @@ namespace CysaTor.WindowsForms
 				}
 				finally
 				{
-					Marshal.FreeHGlobal(xevent);
 					XCloseDisplay(display);
 				}
 			}
@@ -270,7 +270,7 @@ namespace CysaTor.WindowsForms
 			private static extern int XPending(IntPtr display);
 
 			[DllImport(X11)]
-			private static extern int XNextEvent(IntPtr display, IntPtr xevent);
+			private static extern int XNextEvent(IntPtr display, [Out] long[] xevent);
 		}
 
 		private sealed class HotkeyWindow : NativeWindow

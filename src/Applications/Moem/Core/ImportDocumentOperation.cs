@@ -83,7 +83,10 @@ namespace CysaTor.Applications.Moem.Core
 
       foreach (var node in nodes)
       {
-        UpdateEntity(node);
+        if (node.NodeType == NodeType.Entry)
+        {
+          UpdateEntity(node);
+        }
       }
 
       foreach (var page in pages)
@@ -109,7 +112,10 @@ namespace CysaTor.Applications.Moem.Core
 
       foreach (var node in nodes)
       {
-        DeleteEntity(node);
+        if (node.NodeType == NodeType.Entry)
+        {
+          DeleteEntity(node);
+        }
       }
 
       foreach (var page in pages)

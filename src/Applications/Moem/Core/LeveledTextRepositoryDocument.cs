@@ -168,6 +168,7 @@ namespace CysaTor.Applications.Moem.Core
 
             string line;
             int lineIndex = 0;
+            string levelMarker = LevelMarker;
 
             while ((line = sourceReader.ReadLine()) != null)
             {

@@ -78,7 +78,7 @@ protected virtual void OnFontChanged(EventArgs e) {
 }
 
 private IFont font;
-private Double lineHeightZoom;
+private Double lineHeightZoom = 1.0;
 
 } // class NotebookTextLineSettings
 

@@ -98,7 +98,12 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
                     this.uiSampleUpdateLockCounter.Lock(delegate
                     {
                         // A name that is not installed leaves the name cursor where it was.
-                        // Setting null here throws a NullReferenceException.
+                        // Setting null leaves both cursors where they were.
+                        if (this.selectedFont == null)
+                        {
+                            return;
+                        }
+
                         int fontNameIndex = this.uiFontNameList.IndexOf(this.selectedFont.Name);
                         if (fontNameIndex >= 0)
                         {

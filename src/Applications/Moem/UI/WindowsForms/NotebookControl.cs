@@ -447,11 +447,11 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
             
             nodeTitleMenuItem.Enabled      = isEditable && hasSelectedContent
                                           && hasNodeSelection;
-            // The cast assumes every selected node is an EntryNode.
+            // A selected node that is not an EntryNode counts as not a title.
             nodeTitleMenuItem.Checked     = hasNodeSelection
                                          && ( CollectionHelper.MatchesAll(
                                                      selectedNodes,
-                                                     node => ( (EntryNode)node ).IsTitle
+                                                     node => node is EntryNode && ( (EntryNode)node ).IsTitle
                                                      ) );
 
             nodeCutMenuItem.Enabled        = isEditable
@@ -1380,10 +1380,10 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
 
         private void cancelButton_Click(object sender, EventArgs e)
         {
-            // The notebook ends the edit before the panel is hidden. The edit-exit handler checks
+            // The panel is hidden before the notebook ends the edit. The edit-exit handler checks
             // Visible, and here no save takes place.
-            uiNotebook.CancelNodeEdit();
             outerPanel.Visible = false;
+            uiNotebook.CancelNodeEdit();
             ActiveControl = widgetScreen;
         }
 

@@ -230,7 +230,10 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
         private void UpdatePageList()
         {
             if (this.document == null)
+            {
+                this.uiPageListView.ItemCount = 0;
                 return;
+            }
             // The current index is set inside the lock, so the change handler does not push it
             // back to the repository view. If the current page is not in the filtered list,
             // FindIndex returns its not-found value and nothing is selected.

@@ -128,7 +128,20 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
 		/// </summary>
 		private void OpenTextFile (string path)
 		{
+			string text = null;
 			if ( (!string.IsNullOrEmpty(path)) && File.Exists(path) ){
+				// Read with the system ANSI code page, so a file in another encoding may show
+				// garbled text.
+				try {
+					text = File.ReadAllText(path, Encoding.Default);
+				}
+				catch ( IOException ){
+				}
+				catch ( UnauthorizedAccessException ){
+				}
+			}
+			
+			if ( text != null ){
 				pathTextBoxLockCounter.Lock();
 				try {
 					pathTextBox.Text = path;
@@ -137,9 +150,7 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
 					pathTextBoxLockCounter.Unlock();
 				}
 				
-				// Read with the system ANSI code page, so a file in another encoding may show
-				// garbled text.
-				textBox.Text = File.ReadAllText(path, Encoding.Default);
+				textBox.Text = text;
 				
 				FileInfo info = new FileInfo(path);
 				NewTextCreationTime = info.CreationTime;

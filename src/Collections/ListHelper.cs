@@ -58,11 +58,11 @@ namespace CysaTor.Collections
             if (count < 0) throw new ArgumentOutOfRangeException("count");
 
             var indexes = new int[count];
-            // The values come out the same as GetIndexes, ascending, because each slot i receives
-            // startIndex + i; only the fill order runs backwards.
+            // The values come out descending, the reverse of GetIndexes, because each slot i receives
+            // startIndex + (count - 1 - i).
             for (int i = indexes.Length - 1; i >= 0; i--)
             {
-                indexes[i] = startIndex + i;
+                indexes[i] = startIndex + (indexes.Length - 1 - i);
             }
             return indexes;
         }

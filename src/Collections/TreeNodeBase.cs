@@ -341,6 +341,7 @@ namespace CysaTor.Collections
                     }
                     break;
                 case ObservableCollectionChangeAction.Remove:
+                case ObservableCollectionChangeAction.Replace:
                     if (e.OldItem != null)
                     {
                         TNode node = (TNode)e.OldItem;

@@ -562,12 +562,18 @@ namespace CysaTor.Data.SQLite.Storage
             // Prepare the command.
             command.Transaction = currentTransaction;
 
-            // With no row supplied, the parameters keep whatever values the last call on this
-            // cached command set. On the first call they are unset, so every column is inserted as
+            // With no row supplied, every parameter is reset, so every column is inserted as
             // NULL and the primary key gets a new rowid.
             if (row != null)
             {
                 UpdateColumnParameterValues(command, table, row);
+            }
+            else
+            {
+                foreach (IDataParameter parameter in command.Parameters)
+                {
+                    parameter.Value = null;
+                }
             }
 
             // Execute the command.
@@ -1029,10 +1035,24 @@ namespace CysaTor.Data.SQLite.Storage
                         CreateTable(definition);
                     }
                 }
-                finally
+                catch
                 {
-                    SaveChanges();
+                    if (currentTransaction != null)
+                    {
+                        try
+                        {
+                            currentTransaction.Rollback();
+                        }
+                        finally
+                        {
+                            DisposableHelper.Null(ref currentTransaction);
+                        }
+                    }
+
+                    throw;
                 }
+
+                SaveChanges();
             }
         }
 

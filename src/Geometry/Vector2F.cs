@@ -35,10 +35,11 @@ namespace CysaTor.Geometry {
         }
 
         public Boolean IsUnit {
-            // This compares a magnitude derived from floats against Double.Epsilon, so a
-            // normalised vector carrying Single rounding error may not report as a unit vector.
-            get { return Math.Abs(this.Magnitude - 1.0F) <= Double.Epsilon; }
+            get { return Math.Abs(this.Magnitude - 1.0F) <= FloatMachineEpsilon; }
         }
+
+        // Gap between 1 and the next larger float (2^-23), the precision scale of float components.
+        const Double FloatMachineEpsilon = 1.1920928955078125E-07;
 
         public Double Magnitude {
             get { return Math.Sqrt(MagnitudeSquared); }

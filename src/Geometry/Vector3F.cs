@@ -41,8 +41,11 @@ namespace CysaTor.Geometry {
 		public bool IsUnit {
 			// Magnitude is double, so the comparison runs in double even though the components are
 			// float.
-			get { return Math.Abs(Magnitude - 1.0) <= Double.Epsilon; }
+			get { return Math.Abs(Magnitude - 1.0) <= FloatMachineEpsilon; }
 		}
+		
+		// Gap between 1 and the next larger float (2^-23), the precision scale of float components.
+		const double FloatMachineEpsilon = 1.1920928955078125E-07;
 		
 		public double Magnitude {
 			get { return Math.Sqrt(MagnitudeSquared); }

@@ -75,12 +75,12 @@ namespace CysaTor. Geometry
 
             bool isH = false;
 
-            // A square container fits the image's longer side; otherwise the container's shorter
-            // side is filled.
+            // A square container fits the image's longer side; otherwise the side whose scale
+            // keeps the whole image inside the container is filled.
             if (containerSize.X == containerSize.Y) {
                 isH = (Math. Max (imageSize.X, imageSize.Y) == imageSize.X);
             } else {
-                isH = (Math. Min (containerSize.X, containerSize.Y) == containerSize.X);
+                isH = ((long)imageSize.X * containerSize.Y >= (long)imageSize.Y * containerSize.X);
             }
 
             double ratio = (double)imageSize.X / (double)imageSize.Y;

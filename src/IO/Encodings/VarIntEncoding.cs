@@ -107,9 +107,8 @@ namespace CysaTor.IO.Encodings {
 				throw new ArgumentNullException("source");
 			}
 			// Five bytes hold any non-negative int, because 5 * 7 = 35 bits. A negative int widens
-			// to a long with the sign set and takes 10 bytes, which can overflow this buffer and
-			// throw.
-			byte[] buffer = new byte[source.Count * 5];
+			// to a long with the sign set and takes 10 bytes, so ten bytes per value are reserved.
+			byte[] buffer = new byte[source.Count * 10];
 			if (buffer.IsNullOrEmpty()) {
 				return buffer;
 			}

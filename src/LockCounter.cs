@@ -85,14 +85,16 @@ namespace CysaTor {
         public bool Unlock() {
             // An extra Unlock at zero returns false and leaves the count at zero rather than going
             // negative.
-            if (lockCount > 0) {
-                Interlocked.Decrement(ref lockCount);
-                // Only the call that brings the count to zero returns true. Lock, Lock, Unlock,
-                // Unlock, Unlock returns false, true, false.
-                return lockCount == 0;
-            }
-            
-            return false;
+            int current;
+            do {
+                current = lockCount;
+                if (current <= 0) {
+                    return false;
+                }
+            } while (Interlocked.CompareExchange(ref lockCount, current - 1, current) != current);
+            // Only the call that brings the count to zero returns true. Lock, Lock, Unlock,
+            // Unlock, Unlock returns false, true, false.
+            return current == 1;
         }
     }
 }

@@ -362,9 +362,9 @@ namespace CysaTor {
             if (alignment <= 0) {
                 throw new ArgumentOutOfRangeException("alignment");
             }
-            // Rounds width up to a multiple of alignment: 18 with alignment 4 gives 20. The outer
-            // % makes an exact multiple add 0, so 16 gives 16.
-            return width + (alignment - width % alignment) % alignment;
+            // Counts alignment-sized chunks, rounding up: 18 with alignment 4 gives 5. An exact
+            // multiple adds no extra chunk, so 16 gives 4.
+            return width / alignment + (width % alignment == 0 ? 0 : 1);
         }
     }
 }

@@ -397,10 +397,10 @@ namespace CysaTor.Media.Imaging
 				return;
 
 			Rgba32Color[] sourceIndexedColors = this.SourceState.Indexed.Colors;
-			// Indexed sources need a palette of at least 255 entries, because a source byte
+			// Indexed sources need a palette of at least 256 entries, because a source byte
 			// indexes it directly. Anything shorter would let a byte value read past the array.
 			if(sourcePixelBits == 8
-			&& (sourceIndexedColors == null || sourceIndexedColors.Length < byte.MaxValue))
+			&& (sourceIndexedColors == null || sourceIndexedColors.Length <= byte.MaxValue))
 				return;
 
 			byte sourceBackgroundIndex = this.SourceState.Indexed.BackgroundColorIndex;

@@ -863,6 +863,7 @@ namespace CysaTor.Text {
                     return true;
                 } catch (ArgumentException) {
                 } catch (InvalidCastException) {
+                } catch (OverflowException) {
                 }
             }
             // An undefined name, or a T that is not an enum, raises ArgumentException from

@@ -12,7 +12,8 @@ namespace CysaTor.Text {
         /// </summary>
         private static readonly Regex illegalXmlCharsRegex = new Regex(
             "[^\\u0009" + "\\u000A" + "\\u000D" + "\\u0020-\\uD7FF" + "\\uE000-\\uFFFD" +
-                "\\u10000-\\u10FFFF]", RegexOptions.Compiled | RegexOptions.CultureInvariant);
+                "\\uD800-\\uDFFF]|[\\uD800-\\uDBFF](?![\\uDC00-\\uDFFF])|(?<![\\uD800-\\uDBFF])[\\uDC00-\\uDFFF]",
+                RegexOptions.Compiled | RegexOptions.CultureInvariant);
 
         /// <summary>
         /// Replaces the illegal XML chars with the replacement string.

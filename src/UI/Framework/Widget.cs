@@ -814,7 +814,7 @@ namespace CysaTor.UI.Framework {
 		}
 
 		private void UpdateScreenLocation() {
-			this.UpdateScreenLocation((this.Parent != null ? this.Parent.screenLocation : Vector2I.Zero));
+			this.UpdateScreenLocation((this.Parent != null ? this.Parent.screenLocation + this.Parent.innerOffset : Vector2I.Zero));
 		}
 
 		private void UpdateScreenLocation(Vector2I offset) {
@@ -847,7 +847,7 @@ namespace CysaTor.UI.Framework {
 						child.OnEnabledChanged(EventArgs.Empty);
 					}
 
-					child.UpdateChildExternalEnabled(child.externalEnabled);
+					child.UpdateChildExternalEnabled(child.Enabled);
 				}
 			}
 		}

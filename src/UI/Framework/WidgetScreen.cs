@@ -479,6 +479,7 @@ namespace CysaTor.UI.Framework
         public void Invalidate()
         {
             updateAction.Execute();
+            InvalidateVisual(new Rectangle2I(size));
         }
 
         /// <summary>

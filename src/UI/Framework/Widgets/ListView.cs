@@ -853,9 +853,9 @@ namespace CysaTor.UI.Framework.Widgets
                     if (this.visibleItemMap.TryGetValue(itemIndex, out ListViewItem listViewItem))
                     {
                         // Extra texts beyond the column count are ignored, and columns with no
-                        // matching text keep whatever their pooled box last held.
-                        for (int j = 0, jj = Math.Min(listViewItem.Texts.Count, columnCount); j < jj; j++)
-                            this.textBlockBuilder.UpdateBlock(itemCell.ColumnTextBlockBoxes[j], listViewItem.Texts[j]);
+                        // matching text are given an empty text.
+                        for (int j = 0; j < columnCount; j++)
+                            this.textBlockBuilder.UpdateBlock(itemCell.ColumnTextBlockBoxes[j], j < listViewItem.Texts.Count ? listViewItem.Texts[j] : string.Empty);
                     }
                 }
             }

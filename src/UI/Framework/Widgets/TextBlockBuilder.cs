@@ -57,7 +57,7 @@ namespace CysaTor.UI.Framework.Widgets {
                 width+=(int)Math.Ceiling(UnitConverter.PointsToPixels(FontGlyphSizeCache.Instance.MeasureWidth(font, c), chunkBuilder.DotsPerInch.Y));
             }
             //--- compute block height
-            var height=LineHeight>0?LineHeight:(int)Math.Ceiling(UnitConverter.PointsToPixels(font.Ascent+font.Descent, 96));
+            var height=LineHeight>0?LineHeight:(int)Math.Ceiling(UnitConverter.PointsToPixels(font.Ascent+font.Descent, chunkBuilder.DotsPerInch.Y));
             box.Bounds=new Rectangle2I(width, height);
             box.TextSource=source;
             box.TextSegment=new TextSegment(0, body.Length);
@@ -82,7 +82,7 @@ namespace CysaTor.UI.Framework.Widgets {
             if(font==null) {
                 yield break;
             }
-            var lineHeight=LineHeight>0?LineHeight:(int)Math.Ceiling(UnitConverter.PointsToPixels(font.Ascent+font.Descent, 96));
+            var lineHeight=LineHeight>0?LineHeight:(int)Math.Ceiling(UnitConverter.PointsToPixels(font.Ascent+font.Descent, chunkBuilder.DotsPerInch.Y));
             var top=0;
             var pLines=new List<TextBlockPhysicalLine>();
             var pBlocks=new List<TextBlockBoxBase>();

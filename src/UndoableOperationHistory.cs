@@ -118,17 +118,22 @@ namespace CysaTor. Entities. Operations
                 throw new ArgumentNullException ("context");
 
             IUndoableOperation operation = null;
+            IUndoableOperation visible = null;
 
-            // Mirrors Undo: hidden operations are redone up to and including the next visible one.
-            while (redoStack. Count > 0) {
+            // Mirrors Undo: the next visible operation is redone together with the hidden operations
+            // that follow it, stopping before the next visible one.
+            while (redoStack. Count > 0 && (visible == null || !redoStack. Peek (). Visible)) {
                 operation = redoStack. Pop ();
                 operation. Execute (context);
                 undoStack. Push (operation);
 
-                if (operation. Visible) {
-                    OnHistoryChanged (EventArgs. Empty);
-                    break;
-                }
+                if (operation. Visible)
+                    visible = operation;
+            }
+
+            if (visible != null) {
+                OnHistoryChanged (EventArgs. Empty);
+                return visible;
             }
 
             return operation;

@@ -239,6 +239,11 @@ namespace CysaTor.Tests {
 			Assert.Equal(Repository.View.CurrentPageId, AppSession.Get<NotebookControl>(form, "mainNotebookControl").Notebook.CurrentPageId);
 			AppSession.Click(PageList, "pagePinnedMenuItem_Click");
 			Assert.Equal(new[] { "alpha", "beta", "" }, titles());
+
+			// A list left without its document shows no rows.
+			PageList.Document = null;
+			view.RefreshItems();
+			Assert.Equal(0, view.ItemCount);
 		}
 
 		[Fact]
@@ -291,7 +296,8 @@ namespace CysaTor.Tests {
 
 		[Fact]
 		public void AnExportedDocumentImportsWithAMessageAndAnotherRootIsRefused() {
-			ImportText("alpha\n\n\tbeta\n");
+			// A character beyond the basic plane is kept.
+			ImportText("alpha \U0001F600\n\n\tbeta\n");
 			Repository.View.CurrentPage.Name = "Plans";
 			Repository.UpdateEntity(Repository.View.CurrentPage);
 			string path = Path.Combine(session.DataDirectory, "out.xml");
@@ -305,7 +311,7 @@ namespace CysaTor.Tests {
 			Assert.True(AppSession.Get<Form>(session.MainForm, "messageForm").Visible);
 			var imported = Repository.CacheAll<Page>().Where(page => page.Name == "Plans").Last();
 			var nodes = imported.NodeIds.Select(id => Repository.FindEntity<EntryNode>(id)).OrderBy(node => node.LineIndex).ToArray();
-			Assert.Equal(new[] { "alpha", "beta" }, nodes.Select(node => Repository.FindSourceContent(node).Body));
+			Assert.Equal(new[] { "alpha \U0001F600", "beta" }, nodes.Select(node => Repository.FindSourceContent(node).Body));
 			Assert.Equal(new[] { new Vector2I(0, 0), new Vector2I(1, 2) }, nodes.Select(node => node.Location));
 			AppSession.Click(session.MainForm, "undoMenuItem_Click");
 			Assert.Equal("page count: 2", Status("pageCountLabel"));

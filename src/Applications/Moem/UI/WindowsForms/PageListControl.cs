@@ -172,8 +172,8 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
             {
                 if (disposing)
                 {
-                    DisposableHelper.Dispose((IDisposable)this.uiFont);
-                    DisposableHelper.Dispose((IDisposable)this.components);
+                    DisposableHelper.Dispose(this.uiFont);
+                    DisposableHelper.Dispose(this.components);
                 }
             }
             finally
@@ -184,7 +184,7 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
 
         private void InitializeWidgets()
         {
-            this.uiFont = new Font((IGdiItem)SystemFonts.Instance.MenuFont);
+            this.uiFont = new Font(SystemFonts.Instance.MenuFont);
             this.uiMainPanel = new StackPanel();
             ListView listView = new ListView();
             listView.Font = this.uiFont;
@@ -215,16 +215,16 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
             try
             {
                 this.uiMainPanel.Orientation = StackOrientation.Vertical;
-                this.uiMainPanel.Children.Add((Widget)this.uiPageListView);
+                this.uiMainPanel.Children.Add(this.uiPageListView);
                 // Flexible lets the list take the panel's remaining height.
-                this.uiMainPanel.SetStackStyle((Widget)this.uiPageListView, StackStyle.Flexible);
+                this.uiMainPanel.SetStackStyle(this.uiPageListView, StackStyle.Flexible);
             }
             finally
             {
                 this.uiMainPanel.ResumeLayout();
             }
-            this.widgetScreen.Screen.RootWidget = (Widget)this.uiMainPanel;
-            this.widgetScreen.Screen.FocusedWidget = (Widget)this.uiPageListView;
+            this.widgetScreen.Screen.RootWidget = this.uiMainPanel;
+            this.widgetScreen.Screen.FocusedWidget = this.uiPageListView;
         }
 
         private void UpdatePageList()
@@ -237,12 +237,12 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
             // The current index is set inside the lock, so the change handler does not push it
             // back to the repository view. If the current page is not in the filtered list,
             // FindIndex returns its not-found value and nothing is selected.
-            this.pageListViewLockCounter.Lock((LockMethodInvoker)(() =>
+            this.pageListViewLockCounter.Lock(() =>
             {
                 this.uiPageListView.ItemCount = this.document.PageListContext.FilteredPageIdList.Count;
                 this.uiPageListView.RefreshItems();
                 this.uiPageListView.CurrentItemIndex = ListHelper.FindIndex<long>(this.document.PageListContext.FilteredPageIdList, pageId => pageId == this.document.Repository.View.CurrentPageId);
-            }));
+            });
         }
 
         private void UpdatePageListViewItem(ListViewItem item)

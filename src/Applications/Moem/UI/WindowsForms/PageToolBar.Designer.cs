@@ -5,7 +5,7 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
 {
     partial class PageToolBar
     {
-        private IContainer components = (IContainer)null;
+        private IContainer components = null;
         private CysaTor.UI.Framework.Win32.WindowsForms.WidgetScreenControl widgetScreen;
 
         private void InitializeComponent()
@@ -13,11 +13,11 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
             ComponentResourceManager componentResourceManager = new ComponentResourceManager(typeof(PageToolBar));
             this.widgetScreen = new CysaTor.UI.Framework.Win32.WindowsForms.WidgetScreenControl();
             this.SuspendLayout();
-            componentResourceManager.ApplyResources((object)this.widgetScreen, "widgetScreen");
+            componentResourceManager.ApplyResources(this.widgetScreen, "widgetScreen");
             this.widgetScreen.Name = "widgetScreen";
-            componentResourceManager.ApplyResources((object)this, "$this");
+            componentResourceManager.ApplyResources(this, "$this");
             this.AutoScaleMode = AutoScaleMode.Font;
-            this.Controls.Add((Control)this.widgetScreen);
+            this.Controls.Add(this.widgetScreen);
             this.Name = "PageToolBar";
             this.ResumeLayout(false);
         }

@@ -85,8 +85,8 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
             {
                 if (disposing)
                 {
-                    DisposableHelper.Dispose((IDisposable)this.uiFont);
-                    DisposableHelper.Dispose((IDisposable)this.components);
+                    DisposableHelper.Dispose(this.uiFont);
+                    DisposableHelper.Dispose(this.components);
                 }
             }
             finally
@@ -97,7 +97,7 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
 
         private void InitializeWidgets()
         {
-            this.uiFont = new Font((IGdiItem)SystemFonts.Instance.MenuFont);
+            this.uiFont = new Font(SystemFonts.Instance.MenuFont);
             this.uiMainPanel = new StackPanel();
             this.uiNewPageButton = new Button()
             {
@@ -110,16 +110,16 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
             try
             {
                 this.uiMainPanel.Orientation = StackOrientation.Horizontal;
-                this.uiMainPanel.Children.Add((Widget)this.uiNewPageButton);
+                this.uiMainPanel.Children.Add(this.uiNewPageButton);
                 // Adds a small gap below the button and none on the other sides.
-                this.uiMainPanel.SetMargin((Widget)this.uiNewPageButton, new Margin(0, 0, 0, 3));
-                this.uiMainPanel.SetStackStyle((Widget)this.uiNewPageButton, StackStyle.Flexible);
+                this.uiMainPanel.SetMargin(this.uiNewPageButton, new Margin(0, 0, 0, 3));
+                this.uiMainPanel.SetStackStyle(this.uiNewPageButton, StackStyle.Flexible);
             }
             finally
             {
                 this.uiMainPanel.ResumeLayout();
             }
-            this.widgetScreen.Screen.RootWidget = (Widget)this.uiMainPanel;
+            this.widgetScreen.Screen.RootWidget = this.uiMainPanel;
         }
 
         private void NewPage()

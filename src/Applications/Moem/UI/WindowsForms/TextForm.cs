@@ -23,7 +23,7 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
             try
             {
                 this.Font = SystemFonts.MenuFont;
-                this.App.InstallWindowIcon((Form)this);
+                this.App.InstallWindowIcon(this);
             }
             finally
             {
@@ -74,7 +74,7 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
             try
             {
                 if (disposing)
-                    DisposableHelper.Dispose((IDisposable)this.components);
+                    DisposableHelper.Dispose(this.components);
             }
             finally
             {

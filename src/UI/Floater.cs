@@ -5,7 +5,7 @@ namespace CysaTor.UI {
 	/// Moves a block by the cursor's offset from where the drag began; location = start location +
 	/// (point - captured point).
 	/// </summary>
-	public class Floater1 {
+	public class Floater {
 		/// <summary>ドラッグによる移動が現在行われているかを表す値を取得する。</summary>
 		public bool IsCaptured { get; private set; }
 

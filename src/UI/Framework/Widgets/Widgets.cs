@@ -542,13 +542,13 @@ namespace CysaTor.UI.Framework.Widgets
 
   public class ScrollBarThumbBox : Box
   {
-    private Floater1 floater;
+    private Floater floater;
 
     public ScrollBarThumbBox(Widget owner)
     : base(owner)
     {
       ClickableField = true;
-      floater = new Floater1();
+      floater = new Floater();
     }
 
     public override void Draw(RenderingContext context)

@@ -186,10 +186,11 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
         {
             this.uiFont = new Font(SystemFonts.Instance.MenuFont);
             this.uiMainPanel = new StackPanel();
-            ListView listView = new ListView();
-            listView.Font = this.uiFont;
-            listView.ItemSelector = item => this.UpdatePageListViewItem(item);
-            this.uiPageListView = listView;
+            this.uiPageListView = new ListView()
+            {
+                Font = this.uiFont,
+                ItemSelector = item => this.UpdatePageListViewItem(item)
+            };
             this.uiPageListView.ColumnHeaders.Add(new ListViewColumnHeader()
             {
                 Text = UIText.PageTitle

@@ -123,8 +123,8 @@ namespace CysaTor.Applications.Moem.UI.WindowsForms
 		}
 		
 		/// <summary>
-		/// A null, empty or missing path clears the preview and both times. In every case the undo
-		/// history is cleared, so the load itself cannot be undone.
+		/// A null, empty, missing or unreadable path clears the preview and both times. In every case
+		/// the undo history is cleared, so the load itself cannot be undone.
 		/// </summary>
 		private void OpenTextFile (string path)
 		{

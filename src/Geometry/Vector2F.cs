@@ -35,11 +35,8 @@ namespace CysaTor.Geometry {
         }
 
         public Boolean IsUnit {
-            get { return Math.Abs(this.Magnitude - 1.0F) <= FloatMachineEpsilon; }
+            get { return Math.Abs(this.Magnitude - 1.0F) <= Vector3F.FloatMachineEpsilon; }
         }
-
-        // Gap between 1 and the next larger float (2^-23), the precision scale of float components.
-        const Double FloatMachineEpsilon = 1.1920928955078125E-07;
 
         public Double Magnitude {
             get { return Math.Sqrt(MagnitudeSquared); }

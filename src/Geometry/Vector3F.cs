@@ -45,7 +45,7 @@ namespace CysaTor.Geometry {
 		}
 		
 		// Gap between 1 and the next larger float (2^-23), the precision scale of float components.
-		const double FloatMachineEpsilon = 1.1920928955078125E-07;
+		internal const double FloatMachineEpsilon = 1.1920928955078125E-07;
 		
 		public double Magnitude {
 			get { return Math.Sqrt(MagnitudeSquared); }

@@ -35,7 +35,7 @@ namespace CysaTor.Geometry {
         public Boolean IsUnit {
             // The 1.0F literal widens exactly to 1.0, so the test compares the magnitude against
             // exactly one.
-            get { return Math.Abs(this.Magnitude - 1.0F) <= Double.Epsilon; }
+            get { return Math.Abs(this.Magnitude - 1.0F) <= Vector3.DoubleMachineEpsilon; }
         }
 
         public Double Magnitude {

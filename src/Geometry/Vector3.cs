@@ -40,8 +40,11 @@ namespace CysaTor.Geometry {
 		
 		public bool IsUnit {
 			// Derived from Magnitude, so the check inherits the rounding of the square root.
-			get { return Math.Abs(Magnitude - 1.0) <= Double.Epsilon; }
+			get { return Math.Abs(Magnitude - 1.0) <= DoubleMachineEpsilon; }
 		}
+		
+		// Gap between 1 and the next larger double (2^-52), the precision scale of double components.
+		internal const double DoubleMachineEpsilon = 2.220446049250313E-16;
 		
 		public double Magnitude {
 			get { return Math.Sqrt(MagnitudeSquared); }
